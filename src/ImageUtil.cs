@@ -88,7 +88,8 @@ namespace VbCommon
             {
                 return color;
             }
-            return Color.Black;
+            // Color.Black is a named colour and would not equal an opaque black pixel.
+            return Color.FromArgb(Color.Black.ToArgb());
         }
         /// <summary>
         /// Returns the same instance when both factors are 1, so callers must not dispose the
@@ -150,7 +151,7 @@ namespace VbCommon
 
         /// <summary>
         /// Returns 0 instead of throwing when the image has no time dimension, such as a still
-        /// image.
+        /// image; GDI+ throws ExternalException there and libgdiplus InvalidOperationException.
         /// </summary>
         public static int GetFrameCount(Image bitmap)
         {
@@ -158,7 +159,7 @@ namespace VbCommon
             {
                 return bitmap.GetFrameCount(FrameDimension.Time);
             }
-            catch (ExternalException)
+            catch (Exception e) when (e is ExternalException || e is InvalidOperationException)
             {
 
             }
@@ -170,12 +171,14 @@ namespace VbCommon
             sourceBitmap.SelectActiveFrame(FrameDimension.Time, frameIndex);
         }
         /// <summary>
-        /// Property 0x5100 holds one 4-byte delay per frame, so frame 2 is read at byte offset 8.
+        /// Under GDI+, property 0x5100 holds one 4-byte delay per frame, so frame 2 is read at byte
+        /// offset 8. Under libgdiplus it holds only the active frame's delay, which is read instead,
+        /// so select the frame first.
         /// </summary>
         public static int GetFrameDelay(Bitmap sourceBitmap, int frameIndex)
         {
             var index = sourceBitmap.GetPropertyItem(0x5100);
-            return BitConverter.ToInt32(index.Value, frameIndex * 4);
+            return BitConverter.ToInt32(index.Value, index.Value.Length > frameIndex * 4 ? frameIndex * 4 : 0);
         }
         public static void SaveBitmapAsGif(Bitmap sourceBitmap, string filePath)
         {
