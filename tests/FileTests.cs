@@ -82,16 +82,16 @@ namespace VbCommon.Tests
             var source = Write(Path.Combine("src", "a.png"), time.AddMinutes(1));
             Write(Path.Combine("src", "old.png"), time.AddMinutes(-5));
             Write(Path.Combine("out", "a.c"), time);
-            var source2 = Path.Combine(root, "src");
+            var sourceDirectory = Path.Combine(root, "src");
             var target = Path.Combine(root, "out");
 
             Assert.True(FileUtil.IsFileNewerThenDirectory(source, target));
-            Assert.True(FileUtil.HasSourceDirectoryChanged(source2, target));
+            Assert.True(FileUtil.HasSourceDirectoryChanged(sourceDirectory, target));
             Assert.True(FileUtil.IsFileNewerThenDirectory(source, Path.Combine(root, "missing")));
 
             File.SetLastWriteTime(source, time);
             Assert.False(FileUtil.IsFileNewerThenDirectory(source, target));
-            Assert.False(FileUtil.HasSourceDirectoryChanged(source2, target));
+            Assert.False(FileUtil.HasSourceDirectoryChanged(sourceDirectory, target));
         }
 
         [Fact]
