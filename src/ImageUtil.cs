@@ -135,7 +135,9 @@ namespace VbCommon
         }
         public static Bitmap GetBitmapWithoutLock(string filePath)
         {
-            return new Bitmap(filePath);
+            // A bitmap made from a path keeps the file locked while it lives; one made from a copy
+            // in memory leaves the file free. The stream must stay open for the bitmap's lifetime.
+            return new Bitmap(new MemoryStream(File.ReadAllBytes(filePath)));
         }
         public static Bitmap Create24BppBitmap(Bitmap sourceBitmap)
         {
@@ -198,9 +200,11 @@ namespace VbCommon
         public static Bitmap CropImage(Bitmap source, int x, int y, int width, int height)
         {
             Bitmap bitmap = new Bitmap(width, height);
-            Graphics gfxSprite = Graphics.FromImage(bitmap);
-            Rectangle sourceRect = new Rectangle(x, y, width, height);
-            gfxSprite.DrawImage(source, 0, 0, sourceRect, GraphicsUnit.Pixel);
+            using (Graphics gfxSprite = Graphics.FromImage(bitmap))
+            {
+                Rectangle sourceRect = new Rectangle(x, y, width, height);
+                gfxSprite.DrawImage(source, 0, 0, sourceRect, GraphicsUnit.Pixel);
+            }
             return bitmap;
         }
 #pragma warning disable S107 // Methods should not have too many parameters
