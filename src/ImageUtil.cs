@@ -179,19 +179,19 @@ namespace VbCommon
         /// </summary>
         public static int GetFrameDelay(Bitmap sourceBitmap, int frameIndex)
         {
-            var index = sourceBitmap.GetPropertyItem(0x5100);
-            return BitConverter.ToInt32(index.Value, index.Value.Length > frameIndex * 4 ? frameIndex * 4 : 0);
+            var frameDelays = sourceBitmap.GetPropertyItem(0x5100);
+            return BitConverter.ToInt32(frameDelays.Value, frameDelays.Value.Length > frameIndex * 4 ? frameIndex * 4 : 0);
         }
         public static void SaveBitmapAsGif(Bitmap sourceBitmap, string filePath)
         {
             var gEncoder = new GifBitmapEncoder();
             // GetHbitmap creates a GDI object that the garbage collector does not free; it is
             // deleted right after the WPF copy is made.
-            var hd = sourceBitmap.GetHbitmap();
-            var source = Imaging.CreateBitmapSourceFromHBitmap(hd, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            var hBitmap = sourceBitmap.GetHbitmap();
+            var source = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
             var frame = BitmapFrame.Create(source);
             gEncoder.Frames.Add(frame);
-            DeleteObject(hd);
+            DeleteObject(hBitmap);
             using (var stream = new FileStream(filePath, FileMode.Create))
             {
                 gEncoder.Save(stream);
