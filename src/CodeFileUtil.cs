@@ -12,8 +12,8 @@ namespace VbCommon
         {
             Directory.CreateDirectory(outputDirectory);
             string fileName = name + ".c";
-            string combine = Path.Combine(outputDirectory, fileName);
-            File.WriteAllText(combine, data);
+            string filePath = Path.Combine(outputDirectory, fileName);
+            File.WriteAllText(filePath, data);
         }
         #endregion
     }

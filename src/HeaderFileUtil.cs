@@ -11,8 +11,8 @@ namespace VbCommon
         {
             Directory.CreateDirectory(outputDirectory);
             var fileName = name + ".h";
-            string combine = Path.Combine(outputDirectory, fileName);
-            File.WriteAllText(combine, data);
+            string filePath = Path.Combine(outputDirectory, fileName);
+            File.WriteAllText(filePath, data);
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace VbCommon
                 DirectoryInfo dir = new DirectoryInfo(directory);
                 // Searches subfolders recursively; the exclude suffix normally names the generated
                 // include file itself, so it does not include itself.
-                var fileSystemEntries = dir.GetFiles("*.h", SearchOption.AllDirectories).Where(x => !x.FullName.EndsWith(exclude));
-                var list = fileSystemEntries.Select(x => "#include \"" + x.FullName + "\"").ToList();
+                var headerFiles = dir.GetFiles("*.h", SearchOption.AllDirectories).Where(x => !x.FullName.EndsWith(exclude));
+                var list = headerFiles.Select(x => "#include \"" + x.FullName + "\"").ToList();
                 // Makes paths relative by removing the root plus a separator; this only matches
                 // when the directory is passed exactly as its full path, without a trailing
                 // separator.
